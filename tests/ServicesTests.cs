@@ -14,6 +14,9 @@ namespace Wechoid2020.Tests
             Assert.True(Services.is_email_valid("jane.doe@example.com"));
             Assert.False(Services.is_email_valid("jane.doe@"));
             Assert.False(Services.is_email_valid(""));
+            var typo = System.Threading.Tasks.Task.Run(() => Services.is_email_valid("jane@internationalbusiness.com,"));
+            Assert.True(typo.Wait(TimeSpan.FromSeconds(5)), "checking a long domain hangs");
+            Assert.False(typo.Result);
         }
 
         [Fact]
