@@ -61,7 +61,7 @@ namespace Wechoid2020
         public static bool is_email_valid(string email)
         {
             const string emailChar = @"[-a-zA-Z0-9!#$%&'*+\/=?^_`{|}~]";
-            const string domainChar = @"[-a-z0-9]";
+            const string domainChar = @"[-a-zA-Z0-9]";
             var regex = new Regex(
                 "^" + emailChar + "+(\\." + emailChar + "+)*@(" + domainChar + "{1,63}\\.)+" +
                 domainChar + "{2,63}$"
