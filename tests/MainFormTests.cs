@@ -59,7 +59,7 @@ namespace Wechoid2020.Tests
             var html = File.ReadAllText(html_file);
             Assert.Contains("<td class=\"group group_machine\" colspan=\"2\">machine</td>", html);
             Assert.Contains("<td class=\"prompt\">machine_Field_Hostname</td><td>" + Dns.GetHostName() + "</td>", html);
-            Assert.Contains("<img alt=\"Screenshot\" src=\"data: image / png; base64,iVBOR", html);
+            Assert.Contains("<img alt=\"Screenshot\" src=\"data:image/png;base64,iVBOR", html);
         }
 
         [Fact]

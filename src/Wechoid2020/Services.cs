@@ -189,7 +189,7 @@ namespace Wechoid2020
                 using (Image img = new Bitmap(snapshot))
                 {
                     img.Save(ms, ImageFormat.Png);
-                    image.SetAttribute("src", "data: image / png; base64," + Convert.ToBase64String(ms.ToArray()));
+                    image.SetAttribute("src", "data:image/png;base64," + Convert.ToBase64String(ms.ToArray()));
                 }
             }
 
